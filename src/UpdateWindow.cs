@@ -14,7 +14,7 @@ internal sealed class UpdateWindow : Window
     private readonly TextBlock title, note;
     private readonly ProgressBar bar;
     private readonly Button go;
-    private bool done;
+    private bool done, failed;
 
     public UpdateWindow(Options o)
     {
@@ -52,8 +52,8 @@ internal sealed class UpdateWindow : Window
                   : "Your sign-in and saved data are kept.";
         go.Content = installed == null ? "Install" : "Update";
         // The same button first installs, then opens the app; "done" tells the two apart, and
-        // NoLaunch only skips the launch.
-        go.Click += (_, _) => { if (done) { if (!o.NoLaunch) Installer.Launch(o.Target); Close(); } else _ = RunAsync(); };
+        // NoLaunch only skips the launch. After a failure it only closes.
+        go.Click += (_, _) => { if (failed) Close(); else if (done) { if (!o.NoLaunch) Installer.Launch(o.Target); Close(); } else _ = RunAsync(); };
 
         /// An update asked for from the app starts by itself: the person already chose it.
         if (o.Update && !older) Loaded += (_, _) => _ = RunAsync();
@@ -83,9 +83,8 @@ internal sealed class UpdateWindow : Window
             note.Text = es.Message + " Your previous version was left as it was.";
             go.Content = "Close";
             go.IsEnabled = true;
-            // This adds a second handler next to the one from the constructor, and "done" is still
-            // false, so one click starts RunAsync again as well as closing the window.
-            go.Click += (_, _) => Close();
+            // The constructor's handler then only closes the window, so no second install starts.
+            failed = true;
         }
     }
 }
