@@ -42,7 +42,8 @@ internal sealed class UpdateWindow : Window
             return;
         }
         Version? installed = Installer.InstalledVersion(o.Target);
-        Version set = Version.Parse(p.Version);
+        // Padded to four parts like the installed version, since Version counts a missing part as -1.
+        Version set = SetupLogic.Normalize(Version.Parse(p.Version));
         // A null installed version never counts as older, so a fresh install can still start by
         // itself when asked for from the app.
         bool older = installed != null && set < installed;
@@ -73,9 +74,9 @@ internal sealed class UpdateWindow : Window
             note.Text = "Find it in the Start menu.";
             go.Content = "Open Gesher";
             go.IsEnabled = true;
-            // After an update asked for from the app, the app is relaunched and the window closes
-            // without waiting for a click.
-            if (o.Update) { Installer.Launch(o.Target); Close(); }
+            // After an update asked for from the app, the app is relaunched (unless NoLaunch) and the
+            // window closes without waiting for a click.
+            if (o.Update) { if (!o.NoLaunch) Installer.Launch(o.Target); Close(); }
         }
         catch (Exception es)
         {
