@@ -56,9 +56,9 @@ public static class SetupLogic
                 list.Add(new SetupChoice(SetupAction.InstallOlder, $"Install the older {to}", $"You have {have}, which is newer. Your saved data is kept, but a newer version may have changed it.", true));
                 break;
         }
-        /// One owner per install (#424): when this PC got Gesher through the
-        /// MSI, the in-app control is removed and the answer is Add or Remove
-        /// Programs. Repairing and reinstalling stay here.
+        // One owner per install (#424): when this PC got Gesher through the
+        // MSI, the in-app control is removed and the answer is Add or Remove
+        // Programs. Repairing and reinstalling stay here.
         if (!installedByMsi) list.Add(remove);
         return list;
     }
@@ -100,7 +100,7 @@ public static class SetupLogic
         // could resolve.
         try { full = Path.GetFullPath(path.Trim()); }
         catch (Exception e) when (e is ArgumentException or NotSupportedException or PathTooLongException) { return "That is not a valid folder path."; }
-        /// GetPathRoot alone calls "..\Gesher" a drive and joins the two silently.
+        // GetPathRoot alone calls "..\Gesher" a drive and joins the two silently.
         if (!Path.IsPathFullyQualified(path.Trim())) return "Type the full path, for example C:\\Gesher.";
         // A drive root is refused: 'C:\' and 'C:' both trim to 'C:', so neither gets through.
         if (Path.GetPathRoot(full)?.TrimEnd('\\') == full.TrimEnd('\\')) return "Choose a folder, not a whole drive.";

@@ -56,7 +56,7 @@ internal sealed class UpdateWindow : Window
         // NoLaunch only skips the launch. After a failure it only closes.
         go.Click += (_, _) => { if (failed) Close(); else if (done) { if (!o.NoLaunch) Installer.Launch(o.Target); Close(); } else _ = RunAsync(); };
 
-        /// An update asked for from the app starts by itself: the person already chose it.
+        // An update asked for from the app starts by itself: the person already chose it.
         if (o.Update && !older) Loaded += (_, _) => _ = RunAsync();
     }
 
