@@ -69,11 +69,10 @@ public static class SetupLogic
         switch (choice.Action)
         {
             case SetupAction.InstallOlder:
-                string title = "Install an older version?";
                 // The installed ?? setup fallback keeps this from throwing on null, though then
                 // both numbers shown are the setup's own.
                 string body = $"You have Gesher {Normalize(installed ?? setup).ToString(3)}. This setup file is Gesher {Normalize(setup).ToString(3)}, which is older.\n\nYour saved data is kept, but the newer version may have changed it in a way the older one does not understand. Install the older version only if you need to.";
-                return (title, body, "Install older version");
+                return ("Install an older version?", body, "Install older version");
             case SetupAction.Uninstall:
                 return ("Remove Gesher?", "Gesher, its shortcuts, its Start with Windows entry and its Add/Remove entry will be removed from this PC.\n\nYour saved data is not removed: your vault, accounts and settings stay in " + DataFolder() + ". Delete that folder yourself if you want it gone too.", "Uninstall");
             default:
@@ -124,7 +123,7 @@ public static class SetupLogic
     /// The product code of a Windows Installer record for Gesher in the current user's
     /// Uninstall key, or null.
     /// </summary>
-    public static string? FindMsiProduct(string regBase = @"Software")
+    public static string? FindMsiProduct(string regBase = "Software")
     {
         try
         {
@@ -135,7 +134,7 @@ public static class SetupLogic
             foreach (string id in root.GetSubKeyNames())
                 if (id.StartsWith('{'))
                     using (var k = root.OpenSubKey(id))
-                        if (k?.GetValue("WindowsInstaller") is int w && w == 1
+                        if (k?.GetValue("WindowsInstaller") is 1
                             && string.Equals(k.GetValue("DisplayName") as string, "Gesher", StringComparison.OrdinalIgnoreCase))
                             return id;
         }
