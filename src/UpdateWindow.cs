@@ -43,11 +43,11 @@ internal sealed class UpdateWindow : Window
         }
         Version? installed = Installer.InstalledVersion(o.Target);
         // Padded to four parts like the installed version, since Version counts a missing part as -1.
-        Version set = SetupLogic.Normalize(Version.Parse(p.Version));
+        Version setup = SetupLogic.Normalize(Version.Parse(p.Version));
         // A null installed version never counts as older, so a fresh install can still start by
         // itself when asked for from the app.
-        bool older = installed != null && set < installed;
-        title.Text = installed == null ? $"Install Gesher {set}" : installed == set ? $"Reinstall Gesher {set}" : older ? $"Install older Gesher {set}?" : $"Update Gesher {installed} to {set}";
+        bool older = installed != null && setup < installed;
+        title.Text = installed == null ? $"Install Gesher {setup}" : installed == setup ? $"Reinstall Gesher {setup}" : older ? $"Install older Gesher {setup}?" : $"Update Gesher {installed} to {setup}";
         note.Text = installed == null ? "Installs for your account only. No administrator rights needed."
                   : older ? $"You have {installed}, which is newer. Your saved data is kept either way."
                   : "Your sign-in and saved data are kept.";
@@ -78,10 +78,10 @@ internal sealed class UpdateWindow : Window
             // window closes without waiting for a click.
             if (o.Update) { if (!o.NoLaunch) Installer.Launch(o.Target); Close(); }
         }
-        catch (Exception es)
+        catch (Exception e)
         {
             title.Text = "Setup failed";
-            note.Text = es.Message + " Your previous version was left as it was.";
+            note.Text = e.Message + " Your previous version was left as it was.";
             go.Content = "Close";
             go.IsEnabled = true;
             // The constructor's handler then only closes the window, so no second install starts.
